@@ -1,0 +1,44 @@
+using System;
+using System.Text;
+
+namespace soldera.largebatchmanage.common
+{
+    public static  class Base64CodeHandle
+    {
+        /// <summary>
+        /// 将Json串转换为Base64串
+        /// </summary>
+        /// <param name="data"></param>
+        /// <returns></returns>
+        public static string EnDataBase64(object data)
+        {
+            if (data == null)
+            {
+                return null;
+            }
+            // Codepage 65001 is UTF-8, so the result decodes with DeCodeBase64new(65001, ...). Any
+            // object is encoded through ToString(), not serialized as JSON.
+            return Convert.ToBase64String(System.Text.Encoding.GetEncoding(65001).GetBytes(data.ToString()));
+        }
+        /// <summary>
+        /// Never throws on bad input: if the text is not valid Base64 or the codepage is unknown,
+        /// the input string is returned unchanged.
+        /// </summary>
+        public static string DeCodeBase64new(int codepage, string encode)
+        {
+            string decode = "";
+            try
+            {
+                byte[] bytes = Convert.FromBase64String(encode);
+
+                decode = System.Text.Encoding.GetEncoding(codepage).GetString(bytes);
+            }
+            catch (Exception e)
+            {
+                decode = encode; 
+            }
+            return decode;
+        }
+
+    }
+}

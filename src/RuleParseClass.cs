@@ -14,7 +14,7 @@ namespace soldera.largebatchmanage.common
 {
     public class RuleParseClass
     {
-        private static readonly string commonManageConn = "Data Source=203.0.113.10,1433;User Id=<user>;Password=<password>;Initial Catalog=SolderaCommonManage;Pooling=true;Max Pool Size=500;Min Pool Size=1";
+        private static readonly string commonManageConn = Environment.GetEnvironmentVariable("SolderaCommonManage") ?? "Data Source=203.0.113.10,1433;User Id=<user>;Password=<password>;Initial Catalog=SolderaCommonManage;Pooling=true;Max Pool Size=500;Min Pool Size=1";
 
         /// <summary>
         /// ThreadStatic gives each thread its own rule unit, so instances are never shared across

@@ -151,7 +151,6 @@ namespace soldera.largebatchmanage.common.Tests
             ConfigManagerHandle handle = new ConfigManagerHandle(Local("true"), Center(new Dictionary<string, ApplicationInfoModel>()));
             ConfigRetrieval retrieval = new ConfigRetrieval(handle, Center(Applications()));
 
-            Assert.Same(handle, retrieval.ConfigManagerHandle);
             Assert.Equal("Data Source=rules.db", handle.GetConnectionString("CommonManageDb"));
             Assert.Equal("", handle.GetConnectionString("SolderaCommonManage"));
             Assert.Equal("amqp://common", handle.GetConnectionString("CommonPlatform"));

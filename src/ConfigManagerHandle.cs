@@ -226,8 +226,8 @@ namespace soldera.largebatchmanage.common
                     {
                         break;
                     }
-                    // The indexer throws if the service has no "port" property. InIt's catch
-                    // swallows that, which also skips the remaining names in its list.
+                    // The indexer throws if the service has no "port" property. InIt rethrows
+                    // that, so the constructor fails.
                     Tuple<string, string> lsport = logstashApplication.Properties["port"];
                     string lstcpip = "tcp://" + logstashApplication.ServerIp + ":" + lsport.Item1;
                     SetAppSettingString("logstash", new Tuple<string, string>(lstcpip, ""));
@@ -287,14 +287,14 @@ namespace soldera.largebatchmanage.common
 
                 foreach (var name in nameList)
                 {
-                    // Names are processed in list order. An exception stops the loop, so later
-                    // names are not loaded.
+                    // Names are processed in list order. An exception stops the loop and is
+                    // thrown from the constructor.
                     UpdateAppSettingInfo(name);
                 }
             }
             catch (Exception ex)
             {
-
+                throw;
 
             }
 

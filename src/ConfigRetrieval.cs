@@ -121,7 +121,7 @@ namespace soldera.largebatchmanage.common
             }
             catch (Exception ex)
             {
-
+                throw;
 
             }
            

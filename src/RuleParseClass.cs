@@ -30,12 +30,11 @@ namespace soldera.largebatchmanage.common
                 if (tmp == null)
                 {
                     tmp = new RuleInfoUnitInterface();
+                    // The FreeSql instance is built once, with the thread's rule unit.
+                    tmp.freeSql = new FreeSqlBuilder().UseConnectionString(FreeSql.DataType.SqlServer, commonManageConn).Build();
                 }
 
                 _Ruleobj = tmp;
-                // Every get builds a new FreeSql instance, even when the cached rule unit is
-                // reused, so each property access pays that build cost.
-                _Ruleobj.freeSql = new FreeSqlBuilder().UseConnectionString(FreeSql.DataType.SqlServer, commonManageConn).Build();
                 _Ruleobj.MQConnectionstring = string.Empty;
                 return _Ruleobj;
             }

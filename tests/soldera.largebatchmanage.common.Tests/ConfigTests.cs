@@ -122,16 +122,14 @@ namespace soldera.largebatchmanage.common.Tests
         }
 
         [Fact]
-        public void LogstashWithoutPortStopsTheNamesAfterIt()
+        public void ASettingCenterErrorIsThrownByBothLoaders()
         {
             Dictionary<string, ApplicationInfoModel> applications = Applications();
             applications["Logstash"] = App("Logstash");
+            ConfigManagerHandle handle = new ConfigManagerHandle(Local("false"), Center(new Dictionary<string, ApplicationInfoModel>()));
 
-            ConfigManagerHandle handle = new ConfigManagerHandle(Local("false"), Center(applications));
-
-            Assert.Equal("Debug", handle.GetAppSettingString("loglevel"));
-            Assert.Equal("", handle.GetAppSettingString("logstash"));
-            Assert.Equal("", handle.GetAppSettingString("SystemApiCode"));
+            Assert.Throws<KeyNotFoundException>(() => new ConfigManagerHandle(Local("false"), Center(applications)));
+            Assert.Throws<KeyNotFoundException>(() => new ConfigRetrieval(handle, Center(applications)));
         }
 
         [Fact]

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using FreeSql;
 using Microsoft.Data.Sqlite;
+using Soldera.AnalysisRuleInfoUnit.Core.InterfaceHandle;
 using soldera.largebatchmanage.common;
 using soldera.largebatchmanage.Model.SolderaCommonManage;
 using Xunit;
@@ -58,6 +61,15 @@ namespace soldera.largebatchmanage.common.Tests
         public void ExtractsGroupOrWholeMatchOfEachPattern()
         {
             Assert.Equal(new[] { "120", "30", "2026-12-13" }, RuleParseClass.GetParseList("R1", Text));
+        }
+
+        [Fact]
+        public void BuildsTheDatabaseClientOncePerThread()
+        {
+            PropertyInfo ruleobj = typeof(RuleParseClass).GetProperty("Ruleobj", BindingFlags.NonPublic | BindingFlags.Static);
+            IFreeSql client = ((InterfaceRuleInfoUnit)ruleobj.GetValue(null)).freeSql;
+
+            Assert.Same(client, ((InterfaceRuleInfoUnit)ruleobj.GetValue(null)).freeSql);
         }
 
         [Fact]

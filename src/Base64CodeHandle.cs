@@ -16,9 +16,9 @@ namespace soldera.largebatchmanage.common
             {
                 return null;
             }
-            // Codepage 65001 is UTF-8, so the result decodes with DeCodeBase64new(65001, ...). Any
-            // object is encoded through ToString(), not serialized as JSON.
-            return Convert.ToBase64String(System.Text.Encoding.GetEncoding(65001).GetBytes(data.ToString()));
+            // The text is UTF-8, codepage 65001, so the result decodes with DeCodeBase64new(65001, ...).
+            // Any object is encoded through ToString(), not serialized as JSON.
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(data.ToString()));
         }
         /// <summary>
         /// Never throws on bad input: if the text is not valid Base64 or the codepage is unknown,
@@ -33,7 +33,7 @@ namespace soldera.largebatchmanage.common
 
                 decode = System.Text.Encoding.GetEncoding(codepage).GetString(bytes);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 decode = encode; 
             }

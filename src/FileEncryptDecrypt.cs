@@ -32,18 +32,12 @@ namespace soldera.largebatchmanage.common
         /// </summary>
         public static string GetDecryptFileContent(string encrrptFilePath)
         {
-            string decryptContent = string.Empty;
-
-            decryptContent = fileSecret.DecryptFileToContent(encrrptFilePath);
-
-            return decryptContent;
+            return fileSecret.DecryptFileToContent(encrrptFilePath);
         }
 
         public static string GetDecryptContentToContent(string encrrptContent)
         {
-            string decryptContent = fileSecret.DecryptContentToContent(encrrptContent);
-
-            return decryptContent;
+            return fileSecret.DecryptContentToContent(encrrptContent);
         }
         /// <summary>
         /// Writes the plaintext to decryptFilePath, and nothing is returned.

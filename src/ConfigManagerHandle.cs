@@ -9,11 +9,11 @@ namespace soldera.largebatchmanage.common
 {
     public class ConfigManagerHandle : IConfigRetrieval
     {
-        private static ConfigManagerHandle _configmangerhandle;
-        public static ConfigManagerHandle GetConfigManagerHandle { get { return _configmangerhandle; } }
+        private static ConfigManagerHandle _configManagerHandle;
+        public static ConfigManagerHandle GetConfigManagerHandle { get { return _configManagerHandle; } }
 
         private ConcurrentDictionary<string, Tuple<string, string>> concurrentConnectionStringDic = new ConcurrentDictionary<string, Tuple<string, string>>();
-        private ConcurrentDictionary<string, Tuple<string, string>> appSetingDic = new ConcurrentDictionary<string, Tuple<string, string>>();
+        private ConcurrentDictionary<string, Tuple<string, string>> appSettingDic = new ConcurrentDictionary<string, Tuple<string, string>>();
 
         private ISettingCenter settingCenter;
         public ConfigManagerHandle(IConfiguration configuration, ISettingCenter center)
@@ -21,12 +21,12 @@ namespace soldera.largebatchmanage.common
 
             // Each construction overwrites the static instance, so GetConfigManagerHandle returns
             // the most recently built handle, or null before any is built.
-            _configmangerhandle = this;
+            _configManagerHandle = this;
             this.settingCenter = center;
             this.Appcode = Convert.ToString(configuration["appSettings:ApplicationCode"]);
             this.IsLoadLocalDataConfig = Convert.ToBoolean(configuration["appSettings:IsLoadLocalDataConfig"]);
             // Local appSettings and connectionStrings are copied only when IsLoadLocalDataConfig
-            // is false. Values from the settings center in InIt() are applied afterwards and
+            // is false. Values from the settings center in Init() are applied afterwards and
             // overwrite matching keys.
             if (!IsLoadLocalDataConfig)
             {
@@ -37,7 +37,7 @@ namespace soldera.largebatchmanage.common
                     {
                         // Keys are lower-cased here and in every getter and setter, so lookups
                         // ignore case. The second tuple item starts empty.
-                        appSetingDic.AddOrUpdate(itemsett.Key.ToLower(), new Tuple<string, string>(itemsett.Value, ""), (key, returnvalue) => returnvalue = new Tuple<string, string>(itemsett.Value, ""));
+                        appSettingDic.AddOrUpdate(itemsett.Key.ToLower(), new Tuple<string, string>(itemsett.Value, ""), (key, returnvalue) => returnvalue = new Tuple<string, string>(itemsett.Value, ""));
                     }
                 }
                 IEnumerable<IConfigurationSection> connectionset = configuration.GetSection("connectionStrings").GetChildren();
@@ -53,7 +53,7 @@ namespace soldera.largebatchmanage.common
 
             // Runs last, so settings-center values win over values loaded from local
             // configuration.
-            InIt();
+            Init();
         }
 
         public enum PlatFormName
@@ -115,9 +115,9 @@ namespace soldera.largebatchmanage.common
             // Calling this with a null key throws. A missing key returns an empty string, never
             // null, so callers cannot tell an absent key from an empty value.
             appstrkey = appstrkey.ToLower();
-            if (appSetingDic.ContainsKey(appstrkey))
+            if (appSettingDic.ContainsKey(appstrkey))
             {
-                return appSetingDic[appstrkey].Item1;
+                return appSettingDic[appstrkey].Item1;
             }
 
             return string.Empty;
@@ -141,13 +141,13 @@ namespace soldera.largebatchmanage.common
         public bool SetAppSettingString(string appstrkey, string appstrkeyValue)
         {
             appstrkey = appstrkey.ToLower();
-            if (appSetingDic.ContainsKey(appstrkey))
+            if (appSettingDic.ContainsKey(appstrkey))
             {
-                var oldvalue = appSetingDic[appstrkey];
+                var oldvalue = appSettingDic[appstrkey];
                 // TryUpdate only succeeds if the entry still equals oldvalue, so a concurrent
                 // writer can win silently while this method still returns true. Only existing keys
                 // are changed here and Item2 is kept.
-                appSetingDic.TryUpdate(appstrkey, new Tuple<string, string>(appstrkeyValue, oldvalue.Item2), oldvalue);
+                appSettingDic.TryUpdate(appstrkey, new Tuple<string, string>(appstrkeyValue, oldvalue.Item2), oldvalue);
 
                 return true;
             }
@@ -183,7 +183,7 @@ namespace soldera.largebatchmanage.common
         {
             // Only Item1 is stored and Item2 is reset to empty, so any second value from the
             // settings center is dropped.
-            appSetingDic.AddOrUpdate(appstrkey.ToLower(), new Tuple<string, string>(appstrkeyValue.Item1, ""), (key, returnvalue) => returnvalue = new Tuple<string, string>(appstrkeyValue.Item1, ""));
+            appSettingDic.AddOrUpdate(appstrkey.ToLower(), new Tuple<string, string>(appstrkeyValue.Item1, ""), (key, returnvalue) => returnvalue = new Tuple<string, string>(appstrkeyValue.Item1, ""));
 
             return true;
         }
@@ -226,7 +226,7 @@ namespace soldera.largebatchmanage.common
                     {
                         break;
                     }
-                    // The indexer throws if the service has no "port" property. InIt rethrows
+                    // The indexer throws if the service has no "port" property. Init rethrows
                     // that, so the constructor fails.
                     Tuple<string, string> lsport = logstashApplication.Properties["port"];
                     string lstcpip = "tcp://" + logstashApplication.ServerIp + ":" + lsport.Item1;
@@ -235,12 +235,12 @@ namespace soldera.largebatchmanage.common
 
                 default:
 
-                    ApplicationInfoModel otherAppplicationInfo = settingCenter.GetApplicationInfo(appstrkey, "");
-                    if (otherAppplicationInfo != null)
+                    ApplicationInfoModel otherApplicationInfo = settingCenter.GetApplicationInfo(appstrkey, "");
+                    if (otherApplicationInfo != null)
                     {
-                        string baseHost = "http://" + otherAppplicationInfo.ServerIp + ":" + otherAppplicationInfo.Properties["port"].Item1 ;
+                        string baseHost = "http://" + otherApplicationInfo.ServerIp + ":" + otherApplicationInfo.Properties["port"].Item1 ;
 
-                        string apicode = otherAppplicationInfo.Code;
+                        string apicode = otherApplicationInfo.Code;
                         // The result is stored under the service's Code, not under the requested
                         // name, so callers must read it back by that code.
                         SetAppSettingString(apicode, new Tuple<string, string>(baseHost, ""));
@@ -251,7 +251,7 @@ namespace soldera.largebatchmanage.common
             return true;
         }
 
-        private void InIt()
+        private void Init()
         {
             try
             {

@@ -23,7 +23,7 @@ namespace soldera.largebatchmanage.common
            
             settingCenter = _settingCenter;
             this.ConfigManagerHandle = configManagerHandle;
-            InIt();
+            Init();
         }
 
 
@@ -65,12 +65,12 @@ namespace soldera.largebatchmanage.common
 
                 default:
 
-                    ApplicationInfoModel otherAppplicationInfo = settingCenter.GetApplicationInfo(appstrkey, "");
-                    if (otherAppplicationInfo != null)
+                    ApplicationInfoModel otherApplicationInfo = settingCenter.GetApplicationInfo(appstrkey, "");
+                    if (otherApplicationInfo != null)
                     {
-                        string baseHost = "http://" + otherAppplicationInfo.ServerIp + ":" + otherAppplicationInfo.Properties["port"].Item1;
+                        string baseHost = "http://" + otherApplicationInfo.ServerIp + ":" + otherApplicationInfo.Properties["port"].Item1;
 
-                        string apicode = otherAppplicationInfo.Code; 
+                        string apicode = otherApplicationInfo.Code; 
                                                                      
                         this.ConfigManagerHandle.SetAppSettingString(apicode, new Tuple<string, string>(baseHost, ""));
 
@@ -80,7 +80,7 @@ namespace soldera.largebatchmanage.common
             return true;
         }
 
-        private void InIt()
+        private void Init()
         {
             try
             {

@@ -23,7 +23,7 @@ namespace soldera.largebatchmanage.common
             // the most recently built handle, or null before any is built.
             _configManagerHandle = this;
             this.settingCenter = center;
-            this.Appcode = Convert.ToString(configuration["appSettings:ApplicationCode"]);
+            this.Appcode = configuration["appSettings:ApplicationCode"];
             this.IsLoadLocalDataConfig = Convert.ToBoolean(configuration["appSettings:IsLoadLocalDataConfig"]);
             // Local appSettings and connectionStrings are copied only when IsLoadLocalDataConfig
             // is false. Values from the settings center in Init() are applied afterwards and
@@ -292,7 +292,7 @@ namespace soldera.largebatchmanage.common
                     UpdateAppSettingInfo(name);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
 

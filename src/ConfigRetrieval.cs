@@ -119,7 +119,7 @@ namespace soldera.largebatchmanage.common
                     UpdateAppSettingInfo(name);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
 

@@ -167,22 +167,18 @@ namespace soldera.largebatchmanage.common
         /// <returns></returns>
         public static List<string> GetParseRegCodeList(string InfoCode, List<string> originalTextList, string RuleParameter = "")
         {
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
-            List<string> dictionary = new List<string>();
-            Dictionary<string, List<string>> tmp = new Dictionary<string, List<string>>();
+            List<string> regList = new List<string>();
 
             // An empty rule code with InfoCode selects the rules by information item. Only the
             // "reg" entry of the result is used.
-            tmp = Ruleobj.Dic_GetExtractList(originalTextList, "", RuleParameter, InfoCode);
+            Dictionary<string, List<string>> tmp = Ruleobj.Dic_GetExtractList(originalTextList, "", RuleParameter, InfoCode);
 
             if (tmp.ContainsKey("reg"))
             {
-                dictionary = tmp["reg"];
+                regList = tmp["reg"];
             }
-            sw.Stop();
 
-            return dictionary;
+            return regList;
         }
 
         /// <summary>
@@ -194,22 +190,18 @@ namespace soldera.largebatchmanage.common
         /// <returns></returns>
         public static List<string> GetParseRegCodeList(string InfoCode, string originalText, string RuleParameter = "")
         {
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
-            List<string> dictionary = new List<string>();
+            List<string> regList = new List<string>();
             List<string> originalTextList = new List<string>();
             originalTextList.Add(originalText);
-            Dictionary<string, List<string>> tmp = new Dictionary<string, List<string>>();
 
-            tmp = Ruleobj.Dic_GetExtractList(originalTextList, "", RuleParameter, InfoCode);
+            Dictionary<string, List<string>> tmp = Ruleobj.Dic_GetExtractList(originalTextList, "", RuleParameter, InfoCode);
 
             if (tmp.ContainsKey("reg"))
             {
-                dictionary = tmp["reg"];
+                regList = tmp["reg"];
             }
-            sw.Stop();
 
-            return dictionary;
+            return regList;
         }
 
         /// <summary>
@@ -221,35 +213,29 @@ namespace soldera.largebatchmanage.common
         /// <returns></returns>
         public static string GetParseRegCodeValue(string InfoCode, string originalText, string RuleParameter = "")
         {
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
-            List<string> dictionary = new List<string>();
+            List<string> regList = new List<string>();
             List<string> originalTextList = new List<string>();
             string returnValue = "";
             originalTextList.Add(originalText);
-            Dictionary<string, List<string>> tmp = new Dictionary<string, List<string>>();
 
-            tmp = Ruleobj.Dic_GetExtractList(originalTextList, "", RuleParameter, InfoCode);
+            Dictionary<string, List<string>> tmp = Ruleobj.Dic_GetExtractList(originalTextList, "", RuleParameter, InfoCode);
 
             if (tmp.ContainsKey("reg"))
             {
-                dictionary = tmp["reg"];
+                regList = tmp["reg"];
             }
             // Returns the first match, or an empty string when there is none.
-            if (dictionary.Count > 0)
+            if (regList.Count > 0)
             {
-                returnValue = dictionary[0];
+                returnValue = regList[0];
             }
-            sw.Stop();
 
             return returnValue;
         }
 
         public static List<string> GerParseReg(string RuleCode)
         {
-            List<string> dictionary = new List<string>();
-            dictionary = Ruleobj.GetRegexsByRiu_id(RuleCode).ToList();
-            return dictionary;
+            return Ruleobj.GetRegexsByRiu_id(RuleCode).ToList();
 
         }
 

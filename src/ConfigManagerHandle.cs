@@ -226,8 +226,8 @@ namespace soldera.largebatchmanage.common
                     {
                         break;
                     }
-                    // The indexer throws if the service has no "port" property. Init rethrows
-                    // that, so the constructor fails.
+                    // The indexer throws if the service has no "port" property. Init does not
+                    // catch it, so the constructor fails.
                     Tuple<string, string> lsport = logstashApplication.Properties["port"];
                     string lstcpip = "tcp://" + logstashApplication.ServerIp + ":" + lsport.Item1;
                     SetAppSettingString("logstash", new Tuple<string, string>(lstcpip, ""));
@@ -253,49 +253,41 @@ namespace soldera.largebatchmanage.common
 
         private void Init()
         {
-            try
+            ApplicationInfoModel rabbitmqApplication = settingCenter.GetApplicationInfo("RabbitMQ", "");
+            if (rabbitmqApplication is not null)
             {
-                ApplicationInfoModel rabbitmqApplication = settingCenter.GetApplicationInfo("RabbitMQ", "");
-                if (rabbitmqApplication is not null)
+                // Key matching here is case-sensitive, unlike the lookups in
+                // UpdateAppSettingInfo.
+                var CollectionAndAnalysisRabbitMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CollectionAndAnalysisMQ");
+                if (!CollectionAndAnalysisRabbitMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
                 {
-                    // Key matching here is case-sensitive, unlike the lookups in
-                    // UpdateAppSettingInfo.
-                    var CollectionAndAnalysisRabbitMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CollectionAndAnalysisMQ");
-                    if (!CollectionAndAnalysisRabbitMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
-                    {
-                        SetAppSettingString(CollectionAndAnalysisRabbitMQ.Key, CollectionAndAnalysisRabbitMQ.Value);
-                    }
-                    var CommonPlatformRabbitMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CommonPlatform");
-                    if (!CommonPlatformRabbitMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
-                    {
-                        SetAppSettingString(CommonPlatformRabbitMQ.Key, CommonPlatformRabbitMQ.Value);
-                    }
-                    var CaseInfoVhHost = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CaseInfoMQ");
-                    if (!CaseInfoVhHost.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
-                    {
-                        // Stored under "CaseInfoVhHost", not under the source key "CaseInfoMQ".
-                        SetAppSettingString("CaseInfoVhHost", CaseInfoVhHost.Value);
-                    }
-                    var BatchCommunicateMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "BatchCommunicate");
-                    if (!BatchCommunicateMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
-                    {
-                        SetAppSettingString(BatchCommunicateMQ.Key, BatchCommunicateMQ.Value);
-                    }
-
+                    SetAppSettingString(CollectionAndAnalysisRabbitMQ.Key, CollectionAndAnalysisRabbitMQ.Value);
                 }
-                List<string> nameList = new List<string>() { "WordParseAPI", "Logstash", "SystemAPI", "Soldera.ElementCenterInfoquery", "Soldera.ElementCenterFileStore", "RuleParseServer", "FileManager", "OcrPdf", "LawDataBase", "ArtificialIntelligence", "DataCollection" };
-
-                foreach (var name in nameList)
+                var CommonPlatformRabbitMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CommonPlatform");
+                if (!CommonPlatformRabbitMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
                 {
-                    // Names are processed in list order. An exception stops the loop and is
-                    // thrown from the constructor.
-                    UpdateAppSettingInfo(name);
+                    SetAppSettingString(CommonPlatformRabbitMQ.Key, CommonPlatformRabbitMQ.Value);
                 }
+                var CaseInfoVhHost = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CaseInfoMQ");
+                if (!CaseInfoVhHost.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
+                {
+                    // Stored under "CaseInfoVhHost", not under the source key "CaseInfoMQ".
+                    SetAppSettingString("CaseInfoVhHost", CaseInfoVhHost.Value);
+                }
+                var BatchCommunicateMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "BatchCommunicate");
+                if (!BatchCommunicateMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
+                {
+                    SetAppSettingString(BatchCommunicateMQ.Key, BatchCommunicateMQ.Value);
+                }
+
             }
-            catch (Exception)
-            {
-                throw;
+            List<string> nameList = new List<string>() { "WordParseAPI", "Logstash", "SystemAPI", "Soldera.ElementCenterInfoquery", "Soldera.ElementCenterFileStore", "RuleParseServer", "FileManager", "OcrPdf", "LawDataBase", "ArtificialIntelligence", "DataCollection" };
 
+            foreach (var name in nameList)
+            {
+                // Names are processed in list order. An exception stops the loop and is
+                // thrown from the constructor.
+                UpdateAppSettingInfo(name);
             }
 
            

@@ -82,47 +82,39 @@ namespace soldera.largebatchmanage.common
 
         private void Init()
         {
-            try
+            foreach (var item in databaselist)
             {
-                foreach (var item in databaselist)
+                DbInfoModel dbInfoModel = settingCenter.GetDbConfigInfo(item);
+                if (dbInfoModel != null)
                 {
-                    DbInfoModel dbInfoModel = settingCenter.GetDbConfigInfo(item);
-                    if (dbInfoModel != null)
-                    {
-                        // Item2 carries the DataSource alongside the connection string.
-                        this.ConfigManagerHandle.SetConnectionString(dbInfoModel.InitialCatalog, new Tuple<string, string>(dbInfoModel.ConnectStr, dbInfoModel.DataSource));
-                    }
-
+                    // Item2 carries the DataSource alongside the connection string.
+                    this.ConfigManagerHandle.SetConnectionString(dbInfoModel.InitialCatalog, new Tuple<string, string>(dbInfoModel.ConnectStr, dbInfoModel.DataSource));
                 }
 
-                ApplicationInfoModel rabbitmqApplication = settingCenter.GetApplicationInfo("RabbitMQ", "");
-                if (rabbitmqApplication is not null)
-                {
-                    var CollectionAndAnalysisRabbitMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CollectionAndAnalysisMQ");
-                    if (!CollectionAndAnalysisRabbitMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
-                    {
-                        this.ConfigManagerHandle.SetAppSettingString(CollectionAndAnalysisRabbitMQ.Key, CollectionAndAnalysisRabbitMQ.Value);
-                    }
-                    var CommonPlatformRabbitMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CommonPlatform");
-                    if (!CommonPlatformRabbitMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
-                    {
-                        // Unlike ConfigManagerHandle, the CommonPlatform value is stored as a
-                        // connection string, not as an app setting.
-                        this.ConfigManagerHandle.SetConnectionString(CommonPlatformRabbitMQ.Key, CommonPlatformRabbitMQ.Value);
-                    }
-                }
-                // This list omits "DataCollection", which ConfigManagerHandle loads.
-                List<string> nameList = new List<string>() { "WordParseAPI", "Logstash", "SystemAPI", "Soldera.ElementCenterInfoquery", "Soldera.ElementCenterFileStore", "RuleParseServer", "FileManager", "OcrPdf", "LawDataBase", "ArtificialIntelligence" };
+            }
 
-                foreach (var name in nameList)
+            ApplicationInfoModel rabbitmqApplication = settingCenter.GetApplicationInfo("RabbitMQ", "");
+            if (rabbitmqApplication is not null)
+            {
+                var CollectionAndAnalysisRabbitMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CollectionAndAnalysisMQ");
+                if (!CollectionAndAnalysisRabbitMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
                 {
-                    UpdateAppSettingInfo(name);
+                    this.ConfigManagerHandle.SetAppSettingString(CollectionAndAnalysisRabbitMQ.Key, CollectionAndAnalysisRabbitMQ.Value);
+                }
+                var CommonPlatformRabbitMQ = rabbitmqApplication.Properties.FirstOrDefault(mo => mo.Key == "CommonPlatform");
+                if (!CommonPlatformRabbitMQ.Equals(default(KeyValuePair<string, Tuple<string, string>>)))
+                {
+                    // Unlike ConfigManagerHandle, the CommonPlatform value is stored as a
+                    // connection string, not as an app setting.
+                    this.ConfigManagerHandle.SetConnectionString(CommonPlatformRabbitMQ.Key, CommonPlatformRabbitMQ.Value);
                 }
             }
-            catch (Exception)
-            {
-                throw;
+            // This list omits "DataCollection", which ConfigManagerHandle loads.
+            List<string> nameList = new List<string>() { "WordParseAPI", "Logstash", "SystemAPI", "Soldera.ElementCenterInfoquery", "Soldera.ElementCenterFileStore", "RuleParseServer", "FileManager", "OcrPdf", "LawDataBase", "ArtificialIntelligence" };
 
+            foreach (var name in nameList)
+            {
+                UpdateAppSettingInfo(name);
             }
            
 
